@@ -115,11 +115,6 @@ namespace ComercioModule
         }
     }
 
-    interface IMakingAction
-    {
-        bool Activate();
-    }
-
     internal class CreatingWorkshop : IMakingAction
     {
         MakingAction parent;

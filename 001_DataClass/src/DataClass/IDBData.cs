@@ -1,0 +1,6 @@
+namespace DataClass
+{
+	public interface IDBData
+	{
+	}
+}

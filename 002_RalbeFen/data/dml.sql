@@ -1,0 +1,23 @@
+-- 새 게임의 시작 데이터: 상품, 레시피, 이동수단. 마을나무, 마을광석, 마을곡식, 마을어류, 마을가축은 마을이 내는 원자재다.
+INSERT INTO 상품 VALUES ('마을나무', 0, 0, 0, 0, 0, 0, 2, 'tree');
+INSERT INTO 상품 VALUES ('마을광석', 0, 0, 0, 0, 0, 0, 3, 'ore');
+INSERT INTO 상품 VALUES ('마을곡식', 0, 0, 0, 0, 0, 0, 1, 'grain');
+INSERT INTO 상품 VALUES ('마을어류', 0, 0, 0, 0, 0, 0, 1, 'fish');
+INSERT INTO 상품 VALUES ('마을가축', 0, 0, 0, 0, 0, 0, 2, 'livestock');
+INSERT INTO 상품 VALUES ('목재', 0, 0.00001, 0.00001, 0.002, 0.002, 0.001, 2, 'lumber');
+INSERT INTO 상품 VALUES ('철', 0, 0.00001, 0, 0.002, 0.001, 0.0005, 3, 'iron');
+INSERT INTO 상품 VALUES ('빵', 0.00001, 0.00002, 0.00002, 0.003, 0.004, 0.005, 1, 'bread');
+INSERT INTO 상품 VALUES ('건어물', 0, 0.00001, 0.00002, 0.001, 0.002, 0.003, 1, 'driedfish');
+INSERT INTO 상품 VALUES ('고기', 0.00002, 0.00001, 0, 0.004, 0.002, 0.001, 2, 'meat');
+INSERT INTO 상품 VALUES ('가구', 0.00002, 0.00001, 0, 0.003, 0.001, 0.0002, 4, 'furniture');
+INSERT INTO 상품 VALUES ('도구', 0, 0.00001, 0.00001, 0.001, 0.002, 0.001, 3, 'tool');
+INSERT INTO 레시피 VALUES ('목재', '마을나무', 2, 1, 10);
+INSERT INTO 레시피 VALUES ('철', '마을광석', 3, 2, 20);
+INSERT INTO 레시피 VALUES ('빵', '마을곡식', 2, 1, 5);
+INSERT INTO 레시피 VALUES ('건어물', '마을어류', 2, 1, 5);
+INSERT INTO 레시피 VALUES ('고기', '마을가축', 1, 2, 15);
+INSERT INTO 레시피 VALUES ('가구', '목재', 3, 3, 30);
+INSERT INTO 레시피 VALUES ('도구', '철', 2, 3, 30);
+INSERT INTO 이동수단 VALUES ('수레', 1, 100, 1);
+INSERT INTO 이동수단 VALUES ('마차', 2, 300, 2);
+INSERT INTO 이동수단 VALUES ('상선', 4, 1000, 3);
