@@ -40,7 +40,7 @@ namespace ComercioModule {
             Image image = null;
 
             try {
-                image = Image.FromFile(string.Format("images\\{0}.png", key));
+                image = Image.FromFile(Path.Combine("images", key + ".png"));
             }
             catch {
                 image = null;
@@ -53,7 +53,7 @@ namespace ComercioModule {
         public VirtualDB GetSavedVirtualDB(string SaveFileName) {
             VirtualDB vdb = null;
             try {
-                using (FileStream fs = new FileStream(string.Format("saves\\{0}.vdb", SaveFileName), FileMode.Open)) {
+                using (FileStream fs = new FileStream(Path.Combine("saves", SaveFileName + ".vdb"), FileMode.Open)) {
                     DataContractJsonSerializer jsonFormatter = new DataContractJsonSerializer(typeof(VirtualDB));
                     vdb = jsonFormatter.ReadObject(fs) as VirtualDB;
                 }
@@ -70,7 +70,7 @@ namespace ComercioModule {
                 if (!Directory.Exists("saves")) {
                     Directory.CreateDirectory("saves");
                 }
-                using (FileStream fs = new FileStream(string.Format("saves\\{0}.vdb", vdb.PlayerInfos[0].Name), FileMode.Create)) {
+                using (FileStream fs = new FileStream(Path.Combine("saves", vdb.PlayerInfos[0].Name + ".vdb"), FileMode.Create)) {
                     jsonFormatter.WriteObject(fs, vdb);
                 }
             }
@@ -100,7 +100,7 @@ namespace ComercioModule {
 
         public bool DeleteSaveFile(string saveFileName) {
             if (Directory.Exists("saves")) {
-                string path = string.Format("saves\\{0}.vdb", saveFileName);
+                string path = Path.Combine("saves", saveFileName + ".vdb");
                 if (File.Exists(path)) {
                     try {
                         File.Delete(path);

@@ -31,6 +31,7 @@ namespace ComercioModule {
         #region Private Values
         System.Timers.Timer MainTimer = new System.Timers.Timer();
         private double TheTick = 100;
+        private bool Paused = false;
         private VirtualDB CurVDB;
         private PlayerInfo player = new PlayerInfo();
         private ActionList ActionList = new ActionList();
@@ -102,6 +103,7 @@ namespace ComercioModule {
             }
             player = CurVDB.PlayerInfos[0];
             TheTick = player.TickUnit;
+            MainTimer.Interval = TheTick;
             return true;
         }
 
@@ -307,7 +309,11 @@ namespace ComercioModule {
                         double tmp = 0;
                         foreach (Town t in CurVDB.Towns)
                         {
-                            if (Info.Tradings[Info.SelectedIndex].StartTown.Equals(t.Name) && Info.Tradings[Info.SelectedIndex].EndTown.Equals(t.Name))
+                            if (Info.Tradings[Info.SelectedIndex].StartTown.Equals(t.Name))
+                            {
+                                dist += t.x; tmp += t.y;
+                            }
+                            if (Info.Tradings[Info.SelectedIndex].EndTown.Equals(t.Name))
                             {
                                 dist -= t.x; tmp -= t.y;
                             }
@@ -377,8 +383,8 @@ namespace ComercioModule {
 
         #region Command
         public void AddActionList(ActionList list) => ActionList.Add(list);
-        public void Start() => MainTimer.Start();
-        public void Pause() => MainTimer.Stop();
+        public void Start() { Paused = false; MainTimer.Start(); }
+        public void Pause() { Paused = true; MainTimer.Stop(); }
         public void SaveGame()
         {
             MainTimer.Stop();
@@ -463,7 +469,7 @@ namespace ComercioModule {
 
             player.PlayTime++;
             CurVDB.PlayerInfos[0].PlayTime++;
-            if (isTimerEnabled)
+            if (isTimerEnabled && !Paused)
                 MainTimer.Start();
 
         }

@@ -214,7 +214,7 @@ namespace ComercioModule
 			 {
 				 foreach (Transportation tf in VDB.Transportations)
 				 {
-					 if (thistrading.transportation.Equals(tf))
+					 if (thistrading.transportation.Equals(tf.Name))
 					 {
 						 thistrading.distance += tf.Speed;
 						 break;
@@ -249,7 +249,7 @@ namespace ComercioModule
 								 {
 									 if (com.Name.Equals(thistrading.Company))
 									 {
-										 bool m = false;
+										 bool m = true;
 										 foreach (Market m1 in VDB.Markets)
 										 {
 											 if (Town2.Name.Equals(m1.TownName))
@@ -261,7 +261,7 @@ namespace ComercioModule
 													 DeleteVDB.TradingProducts.Add(tp);
 													 lock (LockObject)
 													 {
-														 m1.Amount -= tp.Amount;
+														 m1.Amount += tp.Amount;
 														 com.Gold += tp.Amount * m1.Price;
 													 }
 													 break;
