@@ -67,7 +67,7 @@ namespace RalbeFen.Tests
             Assert.Equal("상단", created.Workshop.Company);
             Assert.Equal(1, created.Workshop.Workers);
             Assert.Equal("상단의 " + created.Workshop.Product + " 사업장", created.Workshop.Name);
-            Assert.Contains(created.Workshop.Product, new[] { "빵", "가구", "도구" });
+            Assert.DoesNotContain(created.Workshop.Product, VirtualDB.DefaultTownProduction);
             Assert.DoesNotContain(db.Workshops, w => w.TownName == created.Workshop.TownName && w.Product == created.Workshop.Product);
         }
 
