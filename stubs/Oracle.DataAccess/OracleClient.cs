@@ -84,8 +84,6 @@ namespace Oracle.DataAccess.Client
 
         SqliteCommand ToSqlite()
         {
-            if (Connection == null || Connection.Sqlite == null)
-                throw new InvalidOperationException("Connection must be open for this operation");
             // Oracle binds by position: each :name outside a string literal takes the next parameter.
             string sql = Regex.Replace(CommandText, @"'[^']*'|:\w+", m => m.Value.StartsWith(":") ? "?" : m.Value);
             sql = Regex.Replace(sql, @"^\s*DELETE\s+(?!FROM\s)", "DELETE FROM ", RegexOptions.IgnoreCase);
@@ -112,7 +110,7 @@ namespace Oracle.DataAccess.Client
                     for (int i = 0; i < row.Length; i++)
                     {
                         object value = reader.GetValue(i);
-                        row[i] = value is long || value is int || value is double ? Convert.ToDecimal(value) : value;
+                        row[i] = value is long || value is double ? Convert.ToDecimal(value) : value;
                     }
                     result.Rows.Add(row);
                 }
