@@ -175,13 +175,25 @@ namespace RalbeFen.Tests
         public void SaveIsListedAndDeleted()
         {
             SystemModule system = Game.New("저장");
-            Game.Ticks(2);
+            // SaveGame called while a tick runs: that tick ends, and no other runs through the save.
+            int held = -1, duringSave = 0;
+            bool saving = false;
+            system.MainInfoUpdateEvent += info =>
+            {
+                if (held < 0) { held = system.GetPlayerInfo().PlayTime; System.Threading.Thread.Sleep(300); }
+                else if (saving) duringSave++;
+            };
+            system.Start();
+            Game.WaitFor(() => held >= 0);
+            saving = true;
             system.SaveGame();
+            saving = false;
             system.Pause();
 
             VirtualDB saved = FileModule.Instance.GetSavedVirtualDB("저장");
             Assert.True(File.Exists(Path.Combine("saves", "저장.vdb")));
-            Assert.Equal(2, saved.PlayerInfos[0].PlayTime);
+            Assert.Equal(0, duringSave);
+            Assert.Equal(held + 1, saved.PlayerInfos[0].PlayTime);
             Assert.Equal(2, saved.Towns.Count);
             Assert.NotEmpty(saved.Products);
 

@@ -387,10 +387,10 @@ namespace ComercioModule {
         public void Pause() { Paused = true; MainTimer.Stop(); }
         public void SaveGame()
         {
-            MainTimer.Stop();
+            Pause();
             Thread.Sleep(1000);
             FileModule.SaveVirtualDB(CurVDB);
-            MainTimer.Start();
+            Start();
         }
         public void SetTick(int Value)
         {
