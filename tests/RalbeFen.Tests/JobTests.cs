@@ -102,7 +102,9 @@ namespace RalbeFen.Tests
             Game.Ticks(3);
             Assert.True(watch.ElapsedMilliseconds >= 1000, watch.ElapsedMilliseconds + " ms");
 
+            int pausedAt = system.GetPlayerInfo().PlayTime;
             system.SetTick(20);
+            Assert.False(System.Threading.SpinWait.SpinUntil(() => system.GetPlayerInfo().PlayTime > pausedAt, 1200));
             watch.Restart();
             VirtualDB db = Game.Ticks(3);
             Assert.True(watch.ElapsedMilliseconds >= 1200, watch.ElapsedMilliseconds + " ms");
@@ -143,7 +145,7 @@ namespace RalbeFen.Tests
             Game.Order(new CreatingTradingAction
             {
                 Trading = new Trading { StartTown = from, EndTown = to, Company = "상행상단", transportation = "상선" },
-                TradingProducts = { new TradingProduct { Product = "빵", Amount = 50 } }
+                TradingProducts = { new TradingProduct { Product = "빵", Amount = 50 }, new TradingProduct { Product = "목재", Amount = 20 } }
             });
             db = Game.Ticks(1);
             Trading trading = db.Tradings.Single(t => t.Company == "상행상단");
@@ -154,12 +156,17 @@ namespace RalbeFen.Tests
             double gold, price;
             do
             {
+                Assert.Equal(new[] { "빵 50", "목재 20" }, db.TradingProducts.Where(p => p.Number == trading.Number).Select(p => p.Product + " " + p.Amount));
                 Company company = db.Companys.Single(c => c.Name == "상행상단");
                 gold = company.Gold;
-                Market market = db.Markets.SingleOrDefault(m => m.TownName == to && m.Product == "빵");
                 Town end = db.Towns.Single(t => t.Name == to);
-                Product bread = db.Products.Single(p => p.Name == "빵");
-                price = market != null ? market.Price : Convert.ToInt32(end.HPop * bread.HPopUse + end.MPop * bread.MPopUse + end.LPop * bread.LPopUse);
+                Func<string, double> priceOf = name =>
+                {
+                    Market market = db.Markets.SingleOrDefault(m => m.TownName == to && m.Product == name);
+                    Product product = db.Products.Single(p => p.Name == name);
+                    return market != null ? market.Price : Convert.ToInt32(end.HPop * product.HPopUse + end.MPop * product.MPopUse + end.LPop * product.LPopUse);
+                };
+                price = 50 * priceOf("빵") + 20 * priceOf("목재");
                 db = Game.Ticks(1);
                 moves++;
                 if (db.Tradings.Any(t => t.Company == "상행상단"))
@@ -168,7 +175,7 @@ namespace RalbeFen.Tests
 
             Assert.Equal((int)Math.Ceiling(distance / 4), moves);
             Assert.Empty(db.TradingProducts.Where(p => p.Number == trading.Number));
-            Assert.Equal(gold + 50 * price, db.Companys.Single(c => c.Name == "상행상단").Gold, 0.01);
+            Assert.Equal(gold + price, db.Companys.Single(c => c.Name == "상행상단").Gold, 0.01);
         }
 
         [Fact]
@@ -196,6 +203,10 @@ namespace RalbeFen.Tests
             Assert.Equal(held + 1, saved.PlayerInfos[0].PlayTime);
             Assert.Equal(2, saved.Towns.Count);
             Assert.NotEmpty(saved.Products);
+            // a save made while paused leaves the game paused
+            int pausedAt = system.GetPlayerInfo().PlayTime;
+            system.SaveGame();
+            Assert.False(System.Threading.SpinWait.SpinUntil(() => system.GetPlayerInfo().PlayTime > pausedAt + 1, 1500));
 
             SaveFileInfo listed = system.GetSaveFileInfos().Single(s => s.FileName == "저장");
             Assert.Equal("저장", listed.PlayerInfo.Name);

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace RalbeFen.Tests
 {
-    // The rules the jobs rest on: the checked mistakes, the AI's orders and one tick of WorkingProcess.
+    // The rules the jobs rest on: the checked mistakes, the AI's orders, the decoding of orders and one tick of WorkingProcess.
     public class RuleTests
     {
         public RuleTests() { Game.Enter(); }
@@ -72,9 +72,38 @@ namespace RalbeFen.Tests
         }
 
         [Fact]
+        public void AITradesOnlyAtAProfitAndChangesEachWorkshop()
+        {
+            VirtualDB db = Village();
+            db.Products[1].Weight = 1;
+            db.Transportations.Add(new Transportation { Name = "수레", Speed = 1, Capacity = 100, CostPerDistance = 1 });
+            db.Markets.Add(new Market { TownName = "가", Product = "빵", Amount = 500, Price = 1 });
+            db.Markets.Add(new Market { TownName = "가", Product = "목재", Amount = 100, Price = 1 });
+            db.Markets.Add(new Market { TownName = "나", Product = "빵", Amount = 0, Price = 50 });
+            db.Markets.Add(new Market { TownName = "나", Product = "목재", Amount = 0, Price = 1 });
+            db.Workshops.Add(new Workshop { Name = "도구", TownName = "나", Company = "상단", Product = "도구", Workers = 3 });
+            db.Workshops.Add(new Workshop { Name = "빵", TownName = "나", Company = "상단", Product = "빵", Workers = 3 });
+            AIModule.random = new Random(137);  // this seed lets the company trade this turn
+
+            ActionList actions = AIModule.getInstance().AIMakingSequence(db);
+
+            // bread bought in 가 sells in 나 on the cheapest transportation; lumber would sell at a loss
+            CreatingTradingAction trading = (CreatingTradingAction)actions.Actions.Single(a => a is CreatingTradingAction);
+            Assert.Equal("가", trading.Trading.StartTown);
+            Assert.Equal("나", trading.Trading.EndTown);
+            Assert.Equal("마차", trading.Trading.transportation);
+            TradingProduct bread = trading.TradingProducts.Single();
+            Assert.Equal("빵", bread.Product);
+            Assert.Equal(500, bread.Amount);
+            // the workshop that lacks its material is left, the next one is still changed
+            Assert.Equal("빵", ((ChangingWorkshopAction)actions.Actions.Single(a => a is ChangingWorkshopAction)).Workshop.Name);
+        }
+
+        [Fact]
         public void TownsConsumeAndWorkshopsUseMaterialsAndProduce()
         {
             VirtualDB db = Village(), insert = new VirtualDB();
+            db.Recipes.Add(new Recipe { ProductionName = "가구", MaterialName = "빵", Comsumtion = 1, ManHour = 1, Cost = 10 });
             db.Markets.Add(new Market { TownName = "가", Product = "빵", Amount = 50, Price = 3 });
             db.Markets.Add(new Market { TownName = "가", Product = "목재", Amount = 50, Price = 2 });
             db.Workshops.Add(new Workshop { Name = "빵", TownName = "가", Company = "상단", Product = "빵", Workers = 4 });
@@ -87,12 +116,12 @@ namespace RalbeFen.Tests
             Assert.Equal(30, db.Markets[1].Amount, 6);
 
             process.WorkshopsUseAndProduction();
-            Assert.Equal(44, db.Markets[0].Amount, 6);
+            Assert.Equal(44 - 3, db.Markets[0].Amount, 6);
             Assert.Equal(27, db.Markets[1].Amount, 6);
             Market furniture = insert.Markets.Single();
             Assert.Equal("가구", furniture.Product);
-            Assert.Equal(1, furniture.Amount, 6);
-            Assert.Equal(1000 - 5 + 4 * 3 - (3 * 2 + 30), db.Companys[0].Gold, 6);
+            Assert.Equal(3.0 / (3 + 1), furniture.Amount, 6);
+            Assert.Equal(1000 - 5 + 4 * 3 - (3 * 2 + 30) - (3 * 3 + 10), db.Companys[0].Gold, 6);
         }
 
         [Fact]
@@ -122,6 +151,30 @@ namespace RalbeFen.Tests
             Assert.Equal(5, bread.Amount);
             Assert.Equal(10, bread.Price);
             Assert.Equal(1000 + 6 * 2 + 4 * 20 + 5 * 10, db.Companys[0].Gold);
+
+            // many tradings arriving in one tick, each on its own thread, are all deleted
+            db = Village(); delete = new VirtualDB();
+            db.Markets.Add(new Market { TownName = "나", Product = "빵", Amount = 0, Price = 1 });
+            for (int i = 0; i < 2000; i++)
+            {
+                db.Tradings.Add(new Trading { Number = i, StartTown = "가", EndTown = "나", Company = "상단", distance = 5, transportation = "마차" });
+                db.TradingProducts.Add(new TradingProduct { Number = i, Product = "빵", Amount = 1 });
+            }
+            new WorkingProcess(db, new VirtualDB(), delete).TradingMove();
+            Assert.Equal(Enumerable.Range(0, 2000), delete.Tradings.Select(t => t.Number).OrderBy(n => n));
+            Assert.Equal(Enumerable.Range(0, 2000), delete.TradingProducts.Select(p => p.Number).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void OrdersDecodedOnManyThreadsMakeEachWorkshopOnce()
+        {
+            VirtualDB insert = new VirtualDB();
+            ActionList list = new ActionList();
+            for (int i = 0; i < 4000; i++)
+                list.Actions.Add(new CreatingWorkshopAction { Workshop = new Workshop { Name = "공방" + i % 2000 } });
+            new DecodeAction(insert, new VirtualDB(), new VirtualDB(), list).Run();
+            Assert.Equal(2000, insert.Workshops.Count);
+            Assert.Equal(2000, insert.Workshops.Select(w => w.Name).Distinct().Count());
         }
 
         [Fact]

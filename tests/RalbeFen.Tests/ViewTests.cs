@@ -5,7 +5,8 @@ using Xunit;
 
 namespace RalbeFen.Tests
 {
-    // A game the views are read on: the player's lumber and furniture workshops in one town, and lumber on its way there.
+    // A game the views are read on: the player's lumber and furniture workshops in one town, furniture made of lumber and
+    // town trees, and lumber and furniture on their way there.
     public class ViewGame
     {
         public readonly SystemModule System;
@@ -21,6 +22,7 @@ namespace RalbeFen.Tests
         {
             Game.Enter();
             System = Game.New("보기");
+            ChangeDB.Instance.InsertDB(new VirtualDB { Recipes = { new Recipe { ProductionName = "가구", MaterialName = "마을나무", Comsumtion = 1, ManHour = 1, Cost = 10 } } });
             VirtualDB db = ChangeDB.Instance.GetVDB();
             Town = db.Towns[0].Name;
             From = db.Towns[1].Name;
@@ -30,7 +32,7 @@ namespace RalbeFen.Tests
                 new CreatingTradingAction
                 {
                     Trading = new Trading { StartTown = From, EndTown = Town, Company = "보기상단", transportation = "수레" },
-                    TradingProducts = { new TradingProduct { Product = "목재", Amount = 10 } }
+                    TradingProducts = { new TradingProduct { Product = "목재", Amount = 10 }, new TradingProduct { Product = "가구", Amount = 2 } }
                 });
             Game.Ticks(4);
             System.MainInfoUpdateEvent += info => Main = info;
@@ -46,6 +48,8 @@ namespace RalbeFen.Tests
         {
             return Game.Market(DB, Town, product).Price;
         }
+
+        public double Cargo => 10 * Price("목재") + 2 * Price("가구");
     }
 
     public class ViewTests : IClassFixture<ViewGame>
@@ -61,7 +65,7 @@ namespace RalbeFen.Tests
             Assert.Equal(2, game.Main.PlayerTotalWorkshopCount);
             Assert.Equal(1, game.Main.PlayerTotalTradingCount);
             Assert.Equal(5 * game.Price("목재") + 2 * game.Price("가구"), game.Main.PlayerTotalWorkshopValue, 6);
-            Assert.Equal(10 * game.Price("목재"), game.Main.PlayerTotalTradingValue, 6);
+            Assert.Equal(game.Cargo, game.Main.PlayerTotalTradingValue, 6);
 
             MainInfo info = game.System.FillMainInfo(new MainInfo(game.Main) { SelectedTown = game.DB.Towns.Single(t => t.Name == game.Town) });
             Assert.Equal(game.DB.Markets.Count(m => m.TownName == game.Town), info.Market.Products.Count);
@@ -94,7 +98,7 @@ namespace RalbeFen.Tests
             Assert.Equal(2, info.Workshops.Count);
             Assert.Equal(5 * game.Price("목재") + 2 * game.Price("가구"), info.TotalWorkshopValue, 6);
             Assert.Equal(game.From, info.Tradings.Single().StartTown);
-            Assert.Equal(10 * game.Price("목재"), info.TotalTradingValue, 6);
+            Assert.Equal(game.Cargo, info.TotalTradingValue, 6);
             Assert.Equal(info.TotalWorkshopValue, info.Income);
         }
 
@@ -105,16 +109,16 @@ namespace RalbeFen.Tests
             double distance = Game.Distance(game.DB, game.From, game.Town);
             Assert.Equal(distance, info.TranspotationPeriod, 6);
             Assert.Equal(distance - 3, info.TimeRemaining, 6);
-            Assert.Equal(10 * game.Price("목재"), info.ExpectedIncome, 6);
+            Assert.Equal(game.Cargo, info.ExpectedIncome, 6);
         }
 
         [Fact]
         public void WorkshopViewHoldsCostsSalesAndNetIncome()
         {
             WorkshopInfo info = game.System.FillWorkshopInfo(new WorkshopInfo(game.Workshop) { SelectedIndex = game.Workshop.Workshops.FindIndex(w => w.Name == "보기의 가구 사업장") });
-            Assert.Equal(2 * 30, info.Wage);
+            Assert.Equal(2 * 30 + 2 * 10, info.Wage);
             Assert.Equal(3 * game.Price("목재"), info.MaterialCost, 6);
-            Assert.Equal(60 + 3 * game.Price("목재"), info.TotalCost, 6);
+            Assert.Equal(80 + 3 * game.Price("목재"), info.TotalCost, 6);
             Assert.Equal(2, info.ProductionAmount);
             Assert.Equal(2 * game.Price("가구"), info.Sales, 6);
             Assert.Equal(info.Sales - info.TotalCost, info.NetIncome, 6);

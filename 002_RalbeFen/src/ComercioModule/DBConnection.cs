@@ -501,10 +501,10 @@ namespace ComercioModule
                 {
                     try
                     {
-                        sql = "UPDATE 상행상품 SET 상품이름=:Product, 수량=:Amount where 상행일련번호=:n_Number";
+                        sql = "UPDATE 상행상품 SET 수량=:Amount where 상품이름=:Product and 상행일련번호=:n_Number";
                         OracleCommand Command = new OracleCommand(sql, odpConn);
-                        Command.Parameters.Add("Product", OracleDbType.Varchar2, 200).Value = vdb.TradingProducts[i].Product;
                         Command.Parameters.Add("Amount", OracleDbType.Decimal).Value = vdb.TradingProducts[i].Amount;
+                        Command.Parameters.Add("Product", OracleDbType.Varchar2, 200).Value = vdb.TradingProducts[i].Product;
                         Command.Parameters.Add("n_Number", OracleDbType.Decimal).Value = vdb.TradingProducts[i].Number;
 
                         Command.ExecuteNonQuery();

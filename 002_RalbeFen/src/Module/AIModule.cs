@@ -23,11 +23,18 @@ namespace ComercioModule
             }
         }
 
+        internal static int Next(int minValue, int maxValue)
+        {
+            lock (LockObject)
+                return random.Next(minValue, maxValue);
+        }
+
         private List<Thread> ThreadList = new List<Thread>();
 
         public ActionList AIMakingSequence(VirtualDB vdb)
         {
             MakingAction MA = new MakingAction(vdb);
+            ThreadList.Clear();
             foreach(Company c in vdb.Companys)
             {
                 Thread t = new Thread(new ParameterizedThreadStart(MA.AIActivate));
@@ -141,14 +148,14 @@ namespace ComercioModule
                 }
             }
 
-            if (AIModule.random.Next(0, 100) == 1 | virtualMarket)
+            if (AIModule.Next(0, 100) == 1 | virtualMarket)
             {
-                Town newtown = vdb.Towns[AIModule.random.Next(0, vdb.Towns.Count)];
+                Town newtown = vdb.Towns[AIModule.Next(0, vdb.Towns.Count)];
                 action.Workshop.TownName = newtown.Name;
                 int Count = 10;
                 while (Count >= 0 && action.Workshop.Product.Equals(""))
                 {
-                    Product newproduct = vdb.Products[AIModule.random.Next(0, vdb.Products.Count)];
+                    Product newproduct = vdb.Products[AIModule.Next(0, vdb.Products.Count)];
                     if (VirtualDB.DefaultTownProduction.Contains(newproduct.Name)) { }
                     else
                     {
@@ -263,7 +270,7 @@ namespace ComercioModule
                             }
                         if (!hasMaterial) { break; }
                     }
-                    if (!hasMaterial) { break; }
+                    if (!hasMaterial) { continue; }
                     if (MaterialCost == 0) MaterialCost += 1;
 
 
@@ -344,13 +351,13 @@ namespace ComercioModule
             CreatingTradingAction action = new CreatingTradingAction();
             action.Trading = new Trading();
             action.TradingProducts = new List<TradingProduct>();
-            if (AIModule.random.Next(0, 100) == 1)
+            if (AIModule.Next(0, 100) == 1)
             {
                 int Count = 10;
                 while (Count >= 0)
                 {
                     bool hasProudct = true;
-                    Town finalTown = vdb.Towns[AIModule.random.Next(0, vdb.Towns.Count)];
+                    Town finalTown = vdb.Towns[AIModule.Next(0, vdb.Towns.Count)];
                     double lessSup = 0;
                     int lessSupIndex = 0;
                     for (int i = 0; i < vdb.Markets.Count; i++)
@@ -407,7 +414,7 @@ namespace ComercioModule
                     {
                         double cost_per_p = product.Weight * (1 / t.Capacity) * distance * t.CostPerDistance + now_market.Price;
                         cost_per_p *= 1.1; // 회사 수익
-                        double now_profit = cost_per_p - less_market.Price;
+                        double now_profit = less_market.Price - cost_per_p;
                         if (now_profit > profit)
                         {
                             cost_per_piece = cost_per_p;
@@ -422,7 +429,7 @@ namespace ComercioModule
 
                     if ((cost_per_piece * now_market.Amount) > company.Gold)
                     {
-                        piece = Convert.ToInt32(Math.Ceiling(company.Gold / cost_per_piece));
+                        piece = Convert.ToInt32(Math.Floor(company.Gold / cost_per_piece));
                     }
                     else
                     {
@@ -444,7 +451,7 @@ namespace ComercioModule
                     {
                         for (int i = 0; i < 5; i++)
                         {
-                            int index = AIModule.random.Next(0, vdb.Markets.Count);
+                            int index = AIModule.Next(0, vdb.Markets.Count);
                             if (finalTown.Name.Equals(
                                 vdb.Markets[index].TownName) && parent.demand[index] < 0)
                             {
@@ -479,11 +486,13 @@ namespace ComercioModule
                             cost_per_piece = cost_p;
                             profit = now_profit_again;
                         }
+                        else continue;
                         piece = 0;
 
                         if ((cost_per_piece * now_market.Amount) > remained_gold)
                         {
-                            piece = Convert.ToInt32(Math.Ceiling(remained_gold / cost_per_piece));
+                            piece = Convert.ToInt32(Math.Floor(remained_gold / cost_per_piece));
+                            remained_gold -= piece * cost_per_piece;
                         }
                         else
                         {

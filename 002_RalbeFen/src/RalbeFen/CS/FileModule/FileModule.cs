@@ -89,7 +89,7 @@ namespace ComercioModule {
                     VirtualDB vdb = GetSavedVirtualDB(fn);
                     if (vdb != null) {
                         PlayerInfo player = vdb.PlayerInfos.Count > 0 ? vdb.PlayerInfos[0] : null;
-                        Company powner = vdb.Companys.Find((Company c) => c.PlayerName == player.Name);
+                        Company powner = vdb.Companys.Find((Company c) => c.PlayerName == player?.Name);
                         if (player != null && powner != null)
                             resultList.Add(new SaveFileInfo(fn, player, powner));
                     }

@@ -284,7 +284,6 @@ namespace ComercioModule {
                                         break;
                                     }
                                 }
-                                break;
                             }
                         }
                     }
@@ -338,7 +337,6 @@ namespace ComercioModule {
                                 break;
                             }
                         }
-                        break;
                     }
                 }
             }
@@ -364,7 +362,7 @@ namespace ComercioModule {
 
                             if (Info.Workshops[Info.SelectedIndex].TownName.Equals(m.TownName) && Info.Workshops[Info.SelectedIndex].Product.Equals(m.Product))
                             {
-                                Info.Sales += m.Price;
+                                Info.Sales = m.Price;
                             }
                         }
 
@@ -387,10 +385,11 @@ namespace ComercioModule {
         public void Pause() { Paused = true; MainTimer.Stop(); }
         public void SaveGame()
         {
+            bool paused = Paused;
             Pause();
             Thread.Sleep(1000);
             FileModule.SaveVirtualDB(CurVDB);
-            Start();
+            if (!paused) Start();
         }
         public void SetTick(int Value)
         {
@@ -401,7 +400,7 @@ namespace ComercioModule {
             CurVDB.PlayerInfos[0].TickUnit = (int)TheTick;
             MainTimer.Interval = TheTick;
             MainTimer.EndInit();
-            MainTimer.Start();
+            if (!Paused) MainTimer.Start();
         }
         public void ResetSystem()
         {
@@ -527,7 +526,6 @@ namespace ComercioModule {
                                     break;
                                 }
                             }
-                            break;
                         }
                     }
                     info.PlayerTotalTradingCount++;
@@ -621,11 +619,11 @@ namespace ComercioModule {
 
         private void Decode(CreatingWorkshopAction action)
         {
-            foreach (Workshop w in InsertVDB.Workshops)
-                if (w.Name.Equals(action.Workshop.Name))
-                    return;
             lock (LockObject)
             {
+                foreach (Workshop w in InsertVDB.Workshops)
+                    if (w.Name.Equals(action.Workshop.Name))
+                        return;
                 InsertVDB.Workshops.Add(action.Workshop);
             }
         }

@@ -130,7 +130,7 @@ namespace ComercioModule
 												 }
 											 }
 										 }
-										 break;
+										 if (!m) break;
 									 }
 								 }
 								 break;
@@ -240,7 +240,8 @@ namespace ComercioModule
 					 distance = Math.Sqrt(Math.Pow(Town1.x - Town2.x, 2) + Math.Pow(Town1.y - Town2.y, 2));
 					 if (thistrading.distance >= distance)
 					 {
-						 DeleteVDB.Tradings.Add(thistrading);
+						 lock (LockObject)
+							 DeleteVDB.Tradings.Add(thistrading);
 						 foreach (TradingProduct tp in VDB.TradingProducts)
 						 {
 							 if (thistrading.Number == tp.Number)
@@ -258,9 +259,9 @@ namespace ComercioModule
 												 if (tp.Product.Equals(m1.Product))
 												 {
 													 m = false;
-													 DeleteVDB.TradingProducts.Add(tp);
 													 lock (LockObject)
 													 {
+														 DeleteVDB.TradingProducts.Add(tp);
 														 m1.Amount += tp.Amount;
 														 com.Gold += tp.Amount * m1.Price;
 													 }
@@ -270,9 +271,9 @@ namespace ComercioModule
 										 }
 										 if (m)
 										 {
-											 DeleteVDB.TradingProducts.Add(tp);
 											 lock (LockObject)
 											 {
+												 DeleteVDB.TradingProducts.Add(tp);
 												 Market m1 = new Market();
 												 m1.Product = tp.Product;
 												 m1.TownName = Town2.Name;
