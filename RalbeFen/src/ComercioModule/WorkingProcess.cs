@@ -87,11 +87,11 @@ namespace ComercioModule
 				Thread t = new Thread(() =>
 			 {
 				 Company thiscompany = new Company();
-				 Market thispm = new Market();
+				 Market productMarket = new Market();
 				 Town thistown = new Town();
-				 List<Market> m3 = new List<Market>();
-				 List<Recipe> m4 = new List<Recipe>();
-				 bool m = false;
+				 List<Market> materialMarkets = new List<Market>();
+				 List<Recipe> recipes = new List<Recipe>();
+				 bool hasMaterials = false;
 				 foreach (Company c in VDB.Companys)
 				 {
 					 if (thisworkshop.Company.Equals(c.Name))
@@ -106,31 +106,31 @@ namespace ComercioModule
 								 {
 									 if (thisworkshop.Product.Equals(r.ProductionName))
 									 {
-										 m4.Add(r);
+										 recipes.Add(r);
 										 if (VirtualDB.DefaultTownProduction.Contains(r.MaterialName))
 										 {
 											 Market m1 = new Market();
 											 m1.Product = r.MaterialName;
 											 m1.TownName = t1.Name;
-											 m3.Add(m1);
-											 m = true;
+											 materialMarkets.Add(m1);
+											 hasMaterials = true;
 										 }
 										 else
 										 {
-											 m = false;
+											 hasMaterials = false;
 											 foreach (Market m1 in VDB.Markets)
 											 {
 												 if (t1.Name.Equals(m1.TownName))
 												 {
 													 if (r.MaterialName.Equals(m1.Product))
 													 {
-														 m = true;
-														 m3.Add(m1);
+														 hasMaterials = true;
+														 materialMarkets.Add(m1);
 													 }
 												 }
 											 }
 										 }
-										 if (!m) break;
+										 if (!hasMaterials) break;
 									 }
 								 }
 								 break;
@@ -139,17 +139,17 @@ namespace ComercioModule
 						 break;
 					 }
 				 }
-				 if (m)
+				 if (hasMaterials)
 				 {
 					 double Hourdivider = 0;
-					 for (int index = 0; index < m4.Count; index++)
+					 for (int index = 0; index < recipes.Count; index++)
 					 {
 						 lock (LockObject)
 						 {
-							 Hourdivider += m4[index].ManHour;
-							 double xamount = thisworkshop.Workers * m4[index].Comsumtion / m4[index].ManHour;
-							 m3[index].Amount -= xamount;
-							 thiscompany.Gold -= xamount * m3[index].Price + m4[index].Cost;
+							 Hourdivider += recipes[index].ManHour;
+							 double usedAmount = thisworkshop.Workers * recipes[index].Comsumtion / recipes[index].ManHour;
+							 materialMarkets[index].Amount -= usedAmount;
+							 thiscompany.Gold -= usedAmount * materialMarkets[index].Price + recipes[index].Cost;
 						 }
 					 }
 
@@ -159,35 +159,35 @@ namespace ComercioModule
 						 {
 							 if (thisworkshop.Product.Equals(m1.Product) && thisworkshop.TownName.Equals(m1.TownName))
 							 {
-								 thispm = m1;
+								 productMarket = m1;
 								 break;
 							 }
 						 }
 
 						 if (Hourdivider == 0) Hourdivider++;
 						 Hourdivider = thisworkshop.Workers / Hourdivider;
-						 m = true;
-						 if (!String.IsNullOrEmpty(thispm.Product))
+						 bool newMarket = true;
+						 if (!String.IsNullOrEmpty(productMarket.Product))
 						 {
-							 m = false;
+							 newMarket = false;
 						 }
-						 thispm.Product = thisworkshop.Product;
-						 thispm.TownName = thisworkshop.TownName;
-						 thiscompany.Gold += Hourdivider * thispm.Price;
-						 thispm.Amount += Hourdivider;
-						 if (m)
+						 productMarket.Product = thisworkshop.Product;
+						 productMarket.TownName = thisworkshop.TownName;
+						 thiscompany.Gold += Hourdivider * productMarket.Price;
+						 productMarket.Amount += Hourdivider;
+						 if (newMarket)
 						 {
 							 foreach (Market m1 in InsertVDB.Markets)
 							 {
-								 if (m1.TownName.Equals(thispm.TownName) && m1.Product.Equals(thispm.Product))
+								 if (m1.TownName.Equals(productMarket.TownName) && m1.Product.Equals(productMarket.Product))
 								 {
-									 m1.Amount = thispm.Amount;
-									 m1.Price = thispm.Price;
-									 m = false;
+									 m1.Amount = productMarket.Amount;
+									 m1.Price = productMarket.Price;
+									 newMarket = false;
 									 break;
 								 }
 							 }
-							 if (m) InsertVDB.Markets.Add(thispm);
+							 if (newMarket) InsertVDB.Markets.Add(productMarket);
 						 }
 					 }
 
@@ -220,24 +220,24 @@ namespace ComercioModule
 						 break;
 					 }
 				 }
-				 Town Town1 = null;
-				 Town Town2 = null;
+				 Town startTown = null;
+				 Town endTown = null;
 				 double distance = 0;
 				 foreach (Town t1 in VDB.Towns)
 				 {
 					 if (thistrading.StartTown.Equals(t1.Name))
 					 {
-						 Town1 = t1;
+						 startTown = t1;
 					 }
 					 else if (thistrading.EndTown.Equals(t1.Name))
 					 {
-						 Town2 = t1;
+						 endTown = t1;
 					 }
-					 if (Town1 != null && Town2 != null) break;
+					 if (startTown != null && endTown != null) break;
 				 }
-				 if (Town1 != null && Town2 != null)
+				 if (startTown != null && endTown != null)
 				 {
-					 distance = Math.Sqrt(Math.Pow(Town1.x - Town2.x, 2) + Math.Pow(Town1.y - Town2.y, 2));
+					 distance = Math.Sqrt(Math.Pow(startTown.x - endTown.x, 2) + Math.Pow(startTown.y - endTown.y, 2));
 					 if (thistrading.distance >= distance)
 					 {
 						 lock (LockObject)
@@ -246,58 +246,58 @@ namespace ComercioModule
 						 {
 							 if (thistrading.Number == tp.Number)
 							 {
-								 foreach (Company com in VDB.Companys)
+								 foreach (Company company in VDB.Companys)
 								 {
-									 if (com.Name.Equals(thistrading.Company))
+									 if (company.Name.Equals(thistrading.Company))
 									 {
-										 bool m = true;
+										 bool newMarket = true;
 										 foreach (Market m1 in VDB.Markets)
 										 {
-											 if (Town2.Name.Equals(m1.TownName))
+											 if (endTown.Name.Equals(m1.TownName))
 											 {
-												 m = true;
+												 newMarket = true;
 												 if (tp.Product.Equals(m1.Product))
 												 {
-													 m = false;
+													 newMarket = false;
 													 lock (LockObject)
 													 {
 														 DeleteVDB.TradingProducts.Add(tp);
 														 m1.Amount += tp.Amount;
-														 com.Gold += tp.Amount * m1.Price;
+														 company.Gold += tp.Amount * m1.Price;
 													 }
 													 break;
 												 }
 											 }
 										 }
-										 if (m)
+										 if (newMarket)
 										 {
 											 lock (LockObject)
 											 {
 												 DeleteVDB.TradingProducts.Add(tp);
 												 Market m1 = new Market();
 												 m1.Product = tp.Product;
-												 m1.TownName = Town2.Name;
+												 m1.TownName = endTown.Name;
 												 m1.Amount = tp.Amount;
 												 foreach (Product p in VDB.Products)
 												 {
 													 if (p.Name.Equals(tp.Product))
 													 {
-														 m1.Price = Convert.ToInt32(Town2.HPop * p.HPopUse + Town2.MPop * p.MPopUse + Town2.LPop * p.LPopUse);
+														 m1.Price = Convert.ToInt32(endTown.HPop * p.HPopUse + endTown.MPop * p.MPopUse + endTown.LPop * p.LPopUse);
 														 break;
 													 }
 												 }
-												 com.Gold += m1.Price * tp.Amount;
+												 company.Gold += m1.Price * tp.Amount;
 												 foreach (Market m2 in InsertVDB.Markets)
 												 {
 													 if (m2.TownName.Equals(m1.TownName) && m2.Product.Equals(m1.Product))
 													 {
 														 m2.Amount = m1.Amount;
 														 m2.Price = m1.Price;
-														 m = false;
+														 newMarket = false;
 														 break;
 													 }
 												 }
-												 if (m) InsertVDB.Markets.Add(m1);
+												 if (newMarket) InsertVDB.Markets.Add(m1);
 											 }
 										 }
 										 break;
