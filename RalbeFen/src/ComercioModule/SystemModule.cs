@@ -75,8 +75,8 @@ namespace ComercioModule {
                 DBModule.ExecuteDML();
                 InsertVDB.PlayerInfos.Add(new PlayerInfo() { Name = playerName, PlayTime = 0 , TickUnit = (int)((1.0 / gameSpeed) * 100) });
                 InsertVDB.Companys.Add(new Company() { Name = companyName, Gold = 10000000, PlayerName = playerName });
-                InsertVDB.Towns.AddRange(new List<Town>(FileModule.Instance.GetInitialTownList(townsCount)));
-                InsertVDB.Companys.AddRange(new List<Company>(FileModule.Instance.GetInitialCompanyList(companiesCount, companyName)));
+                InsertVDB.Towns.AddRange(FileModule.Instance.GetInitialTownList(townsCount));
+                InsertVDB.Companys.AddRange(FileModule.Instance.GetInitialCompanyList(companiesCount, companyName));
 
                 DBModule.InsertDB(InsertVDB);
 
@@ -117,13 +117,13 @@ namespace ComercioModule {
             foreach (IInfo i in Infos)
                 i.Clear();
 
-            MakeInfos mi = new MakeInfos(CurVDB, player);
+            MakeInfos makeInfos = new MakeInfos(CurVDB, player);
 
-            mi.RefreshMainInfo((MainInfo)Infos[0]);
-            mi.RefreshProductInfo((ProductInfo)Infos[1]);
-            mi.RefreshCompanyInfo((CompanyInfo)Infos[2]);
-            mi.RefreshTradingInfo((TradingInfo)Infos[3]);
-            mi.RefreshWorkshopInfo((WorkshopInfo)Infos[4]);
+            makeInfos.RefreshMainInfo((MainInfo)Infos[0]);
+            makeInfos.RefreshProductInfo((ProductInfo)Infos[1]);
+            makeInfos.RefreshCompanyInfo((CompanyInfo)Infos[2]);
+            makeInfos.RefreshTradingInfo((TradingInfo)Infos[3]);
+            makeInfos.RefreshWorkshopInfo((WorkshopInfo)Infos[4]);
 
 
             MainInfoUpdateEvent?.Invoke((MainInfo)Infos[0]);
@@ -168,17 +168,17 @@ namespace ComercioModule {
                                 demand += p.MPopUse * Info.SelectedTown.MPop;
                                 demand += p.LPopUse * Info.SelectedTown.LPop;
 
-                                double wor = 0;
+                                double workers = 0;
                                 foreach (Workshop w in CurVDB.Workshops)
                                 {
                                     if (w.Product.Equals(p.Name) && w.TownName.Equals(Info.SelectedTown.Name))
                                     {
                                         Info.ShowingWorkshops.Add(w);
                                         Info.TownWorkshopValue += w.Workers * m.Price;
-                                        wor += w.Workers;
+                                        workers += w.Workers;
                                     }
                                 }
-                                demand -= wor * m.Price;
+                                demand -= workers * m.Price;
                                 demand -= m.Amount;
 
                                 break;
@@ -305,19 +305,19 @@ namespace ComercioModule {
                     if (Info.Tradings[Info.SelectedIndex].transportation.Equals(trans.Name))
                     {
                         double dist = 0;
-                        double tmp = 0;
+                        double distY = 0;
                         foreach (Town t in CurVDB.Towns)
                         {
                             if (Info.Tradings[Info.SelectedIndex].StartTown.Equals(t.Name))
                             {
-                                dist += t.x; tmp += t.y;
+                                dist += t.x; distY += t.y;
                             }
                             if (Info.Tradings[Info.SelectedIndex].EndTown.Equals(t.Name))
                             {
-                                dist -= t.x; tmp -= t.y;
+                                dist -= t.x; distY -= t.y;
                             }
                         }
-                        dist = Math.Sqrt(Math.Pow(dist, 2) + Math.Pow(tmp, 2));
+                        dist = Math.Sqrt(Math.Pow(dist, 2) + Math.Pow(distY, 2));
 
                         Info.TranspotationPeriod = dist / trans.Speed;
                         Info.TimeRemaining = (dist - Info.Tradings[Info.SelectedIndex].distance) / trans.Speed;
@@ -444,11 +444,11 @@ namespace ComercioModule {
             DecodeAction.Run();
             ActionList = new ActionList();
 
-            WorkingProcess WP = new WorkingProcess(CurVDB, InsertVDB, DeleteVDB);
-            WP.TownsUse();
-            WP.WorkshopsUseAndProduction();
-            WP.TradingMove();
-            WP.PopAndMarketChange();
+            WorkingProcess workingProcess = new WorkingProcess(CurVDB, InsertVDB, DeleteVDB);
+            workingProcess.TownsUse();
+            workingProcess.WorkshopsUseAndProduction();
+            workingProcess.TradingMove();
+            workingProcess.PopAndMarketChange();
 
 
             DBModule.InsertDB(InsertVDB);
@@ -561,15 +561,15 @@ namespace ComercioModule {
     {
         VirtualDB InsertVDB, CurVDB, DeleteVDB;
         ActionList ActionList;
-        static Random r = new Random();
+        static Random random = new Random();
         static object LockObject = new object();
         int SplitCount = 10;
 
-        internal DecodeAction(VirtualDB IVDB, VirtualDB UVDB, VirtualDB DVDB, ActionList ActionList)
+        internal DecodeAction(VirtualDB insertVDB, VirtualDB curVDB, VirtualDB deleteVDB, ActionList ActionList)
         {
-            InsertVDB = IVDB;
-            CurVDB = UVDB;
-            DeleteVDB = DVDB;
+            InsertVDB = insertVDB;
+            CurVDB = curVDB;
+            DeleteVDB = deleteVDB;
             this.ActionList = ActionList;
         }
 
@@ -584,14 +584,14 @@ namespace ComercioModule {
 
         private void MakeThread(List<Thread> threadlist, List<IAction> list, int StartIndex, int EndIndex)
         {
-            int dif = (EndIndex - StartIndex) / 2;
+            int half = (EndIndex - StartIndex) / 2;
             Thread t = null;
 
 
-            if (dif > SplitCount)
+            if (half > SplitCount)
             {
-                MakeThread(threadlist, list, StartIndex, EndIndex - dif);
-                MakeThread(threadlist, list, EndIndex - dif + 1, EndIndex);
+                MakeThread(threadlist, list, StartIndex, EndIndex - half);
+                MakeThread(threadlist, list, EndIndex - half + 1, EndIndex);
             }
             else
             {
@@ -657,7 +657,7 @@ namespace ComercioModule {
                 bool duplicate;
                 do
                 {
-                    action.Trading.Number = r.Next(int.MaxValue);
+                    action.Trading.Number = random.Next(int.MaxValue);
                     duplicate = false;
                     foreach (Trading t in CurVDB.Tradings)
                         if (t.Number == action.Trading.Number)
