@@ -33,11 +33,11 @@ namespace ComercioModule
 
         public ActionList AIMakingSequence(VirtualDB vdb)
         {
-            MakingAction MA = new MakingAction(vdb);
+            MakingAction makingAction = new MakingAction(vdb);
             ThreadList.Clear();
             foreach(Company c in vdb.Companys)
             {
-                Thread t = new Thread(new ParameterizedThreadStart(MA.AIActivate));
+                Thread t = new Thread(new ParameterizedThreadStart(makingAction.AIActivate));
                 ThreadList.Add(t);
                 t.Start(c);
             }
@@ -47,7 +47,7 @@ namespace ComercioModule
                 ThreadList[i].Join();
             }
 
-            return MA.GetActionList();
+            return makingAction.GetActionList();
         }
     }
 
@@ -102,7 +102,7 @@ namespace ComercioModule
         {
             List<IMakingAction> actions = new List<IMakingAction>();
             actions.Add(new CreatingWorkshop(this, vdb, (Company)Company));
-            actions.Add(new ChanginWorkshop(this, vdb, (Company)Company));
+            actions.Add(new ChangingWorkshop(this, vdb, (Company)Company));
             actions.Add(new DestroyingWorkshop(this, vdb, (Company)Company));
             actions.Add(new CreatingTrading(this, vdb, (Company)Company));
             foreach (IMakingAction a in actions)
@@ -160,12 +160,12 @@ namespace ComercioModule
                     else
                     {
                         bool NotMakingSameProduct = true;
-                        List<Recipe> recipe_mk = new List<Recipe>();
+                        List<Recipe> materialRecipes = new List<Recipe>();
                         foreach (Recipe r in vdb.Recipes)
                         {
                             if (newproduct.Name.Equals(r.ProductionName))
                                 if (!VirtualDB.DefaultTownProduction.Contains(r.MaterialName))
-                                    recipe_mk.Add(r);
+                                    materialRecipes.Add(r);
                         }
 
                         for (int i = 0; i < vdb.Workshops.Count; i++)
@@ -177,23 +177,23 @@ namespace ComercioModule
                         }
                         if (!NotMakingSameProduct) goto JUMP;
 
-                        NotMakingSameProduct = false;
-                        foreach (Recipe r in recipe_mk)
+                        bool hasMaterials = false;
+                        foreach (Recipe r in materialRecipes)
                         {
-                            NotMakingSameProduct = false;
+                            hasMaterials = false;
                             foreach (Market m in vdb.Markets)
                             {
                                 if (m.TownName.Equals(newtown.Name))
                                     if (r.MaterialName.Equals(m.Product))
                                         if (m.Amount >= r.Comsumtion * 5)
                                         {
-                                            NotMakingSameProduct = true;
+                                            hasMaterials = true;
                                             break;
                                         }
                             }
-                            if (!NotMakingSameProduct) { break; }
+                            if (!hasMaterials) { break; }
                         }
-                        if (!NotMakingSameProduct && recipe_mk.Count > 0) goto JUMP;
+                        if (!hasMaterials && materialRecipes.Count > 0) goto JUMP;
 
                         action.Workshop.Product = newproduct.Name;
                         break;
@@ -214,12 +214,12 @@ namespace ComercioModule
 
     }
 
-    internal class ChanginWorkshop : IMakingAction
+    internal class ChangingWorkshop : IMakingAction
     {
         MakingAction parent;
         Company company;
         VirtualDB vdb;
-        public ChanginWorkshop(MakingAction parent, VirtualDB vdb, Company company)
+        public ChangingWorkshop(MakingAction parent, VirtualDB vdb, Company company)
         {
             this.parent = parent;
             this.vdb = vdb;
@@ -356,13 +356,13 @@ namespace ComercioModule
                 int Count = 10;
                 while (Count >= 0)
                 {
-                    bool hasProudct = true;
-                    Town finalTown = vdb.Towns[AIModule.Next(0, vdb.Towns.Count)];
+                    bool notMadeThere = true;
+                    Town startTown = vdb.Towns[AIModule.Next(0, vdb.Towns.Count)];
                     double lessSup = 0;
                     int lessSupIndex = 0;
                     for (int i = 0; i < vdb.Markets.Count; i++)
                     {
-                        if (finalTown.Name.Equals(vdb.Markets[i].TownName)
+                        if (startTown.Name.Equals(vdb.Markets[i].TownName)
                             && parent.demand[i] < lessSup)
                         {
                             lessSup = parent.demand[i];
@@ -381,13 +381,13 @@ namespace ComercioModule
                     foreach(Workshop w in vdb.Workshops)
                     {
                         if (w.Product.Equals(product.Name) && 
-                            w.TownName.Equals(finalTown.Name))
+                            w.TownName.Equals(startTown.Name))
 
-                            hasProudct = false;
+                            notMadeThere = false;
                     }
-                    if (!hasProudct) goto JUMP;
+                    if (!notMadeThere) goto JUMP;
 
-                    Town startTown = new Town();
+                    Town endTown = new Town();
                     lessSup = 0;
                     lessSupIndex = 0;
                     foreach (Town t in vdb.Towns)
@@ -400,13 +400,13 @@ namespace ComercioModule
                             {
                                 lessSup = parent.demand[i];
                                 lessSupIndex = i;
-                                startTown = t;
+                                endTown = t;
                             }
                         }
                     }
                     Market less_market = vdb.Markets[lessSupIndex];
-                    if (startTown.Name.Equals("")) goto JUMP;
-                    double distance = Math.Sqrt(Math.Pow(finalTown.x - startTown.x, 2) + Math.Pow(finalTown.y - startTown.y, 2));
+                    if (endTown.Name.Equals("")) goto JUMP;
+                    double distance = Math.Sqrt(Math.Pow(startTown.x - endTown.x, 2) + Math.Pow(startTown.y - endTown.y, 2));
                     Transportation transportation = new Transportation();
                     double profit = 0;
                     double cost_per_piece = 0;
@@ -437,8 +437,8 @@ namespace ComercioModule
                         remained_gold = company.Gold - (piece * cost_per_piece);
                     }
 
-                    action.Trading.StartTown = finalTown.Name;
-                    action.Trading.EndTown = startTown.Name;
+                    action.Trading.StartTown = startTown.Name;
+                    action.Trading.EndTown = endTown.Name;
                     action.Trading.distance = distance;
                     action.Trading.Company = company.Name;
                     action.Trading.transportation = transportation.Name;
@@ -452,7 +452,7 @@ namespace ComercioModule
                         for (int i = 0; i < 5; i++)
                         {
                             int index = AIModule.Next(0, vdb.Markets.Count);
-                            if (finalTown.Name.Equals(
+                            if (startTown.Name.Equals(
                                 vdb.Markets[index].TownName) && parent.demand[index] < 0)
                             {
                                 now_market = vdb.Markets[index];
@@ -468,7 +468,7 @@ namespace ComercioModule
                             }
                         less_market = null;
                         foreach (Market m in vdb.Markets)
-                            if (m.TownName.Equals(startTown.Name) && m.Product.Equals(product.Name))
+                            if (m.TownName.Equals(endTown.Name) && m.Product.Equals(product.Name))
                             {
                                 less_market = m;
                                 break;
@@ -504,12 +504,12 @@ namespace ComercioModule
                         tp1.Product = product.Name;
                         tp1.Amount = piece;
 
-                        bool flag = true;
+                        bool addProduct = true;
                         foreach (TradingProduct tp2 in action.TradingProducts)
                             if ((tp2.Number == tp1.Number && tp2.Product.Equals(tp1.Product))
                                 || tp1.Amount < 1)
-                                flag = false;
-                        if (flag)
+                                addProduct = false;
+                        if (addProduct)
                             action.TradingProducts.Add(tp1);
                     }
                     parent.AddAction(action);
