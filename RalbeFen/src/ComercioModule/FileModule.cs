@@ -89,9 +89,9 @@ namespace ComercioModule {
                     VirtualDB vdb = GetSavedVirtualDB(fn);
                     if (vdb != null) {
                         PlayerInfo player = vdb.PlayerInfos.Count > 0 ? vdb.PlayerInfos[0] : null;
-                        Company powner = vdb.Companys.Find((Company c) => c.PlayerName == player?.Name);
-                        if (player != null && powner != null)
-                            resultList.Add(new SaveFileInfo(fn, player, powner));
+                        Company owner = vdb.Companys.Find((Company c) => c.PlayerName == player?.Name);
+                        if (player != null && owner != null)
+                            resultList.Add(new SaveFileInfo(fn, player, owner));
                     }
                 }
             }
@@ -122,19 +122,19 @@ namespace ComercioModule {
             List<string> names = new List<string>();
             FileStream fs = null;
             StreamReader reader = null;
-            MemoryStream meme = null;
+            MemoryStream memory = null;
             try {
                 fs = new FileStream("companies.json", FileMode.Open);
                 reader = new StreamReader(fs);
-                meme = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(reader.ReadToEnd()));
-                names.AddRange(ser.ReadObject(meme) as string[]);
+                memory = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(reader.ReadToEnd()));
+                names.AddRange(ser.ReadObject(memory) as string[]);
             }
             catch {
                 return null;
             }
             finally {
-                if (meme != null)
-                    meme.Close();
+                if (memory != null)
+                    memory.Close();
                 if (reader != null)
                     reader.Close();
                 if (fs != null)
@@ -168,19 +168,19 @@ namespace ComercioModule {
 
             FileStream fs = null;
             StreamReader reader = null;
-            MemoryStream meme = null;
+            MemoryStream memory = null;
             try {
                 fs = new FileStream("towns.json", FileMode.Open);
                 reader = new StreamReader(fs);
-                meme = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(reader.ReadToEnd()));
-                towns.AddRange(ser.ReadObject(meme) as Town[]);
+                memory = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(reader.ReadToEnd()));
+                towns.AddRange(ser.ReadObject(memory) as Town[]);
             }
             catch {
                 return null;
             }
             finally {
-                if (meme != null)
-                    meme.Close();
+                if (memory != null)
+                    memory.Close();
                 if (reader != null)
                     reader.Close();
                 if (fs != null)
