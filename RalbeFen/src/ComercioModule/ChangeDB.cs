@@ -127,7 +127,7 @@ namespace ComercioModule
 
                         Command.Parameters.Add("Name", OracleDbType.Varchar2, 200).Value = vdb.PlayerInfos[i].Name;
                         Command.Parameters.Add("PlayTime", OracleDbType.Decimal).Value = vdb.PlayerInfos[i].PlayTime;
-                        Command.Parameters.Add("TikUnit", OracleDbType.Decimal).Value = vdb.PlayerInfos[i].TickUnit;
+                        Command.Parameters.Add("TickUnit", OracleDbType.Decimal).Value = vdb.PlayerInfos[i].TickUnit;
 
                         Command.ExecuteNonQuery();
                     }
@@ -543,7 +543,7 @@ namespace ComercioModule
                         sql = "UPDATE 플레이어 SET 플레이타임=:PlayTime , 틱단위=:TickUnit  WHERE 플레이어이름=:Name ";
                         OracleCommand Command = new OracleCommand(sql, odpConn);
                         Command.Parameters.Add("PlayTime", OracleDbType.Decimal).Value = vdb.PlayerInfos[i].PlayTime;
-                        Command.Parameters.Add("TikUnit", OracleDbType.Decimal).Value = vdb.PlayerInfos[i].TickUnit;
+                        Command.Parameters.Add("TickUnit", OracleDbType.Decimal).Value = vdb.PlayerInfos[i].TickUnit;
                         Command.Parameters.Add("Name", OracleDbType.Varchar2, 200).Value = vdb.PlayerInfos[i].Name;
 
                         Command.ExecuteNonQuery();
@@ -1117,8 +1117,8 @@ namespace ComercioModule
                     {
                         TownName = Convert.ToString(reader.GetValue(0)),
                         Product = Convert.ToString(reader.GetValue(1)),
-                        Amount = Convert.ToDouble((reader.GetValue(2) as decimal?).Value),
-                        Price = Convert.ToDouble((reader.GetValue(3) as decimal?).Value)
+                        Amount = Convert.ToDouble(reader.GetValue(2)),
+                        Price = Convert.ToDouble(reader.GetValue(3))
                     });
                 }
             }
